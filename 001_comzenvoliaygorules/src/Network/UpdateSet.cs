@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace com.zenvolia.ygorules.Network
+{
+    public class UpdateSet
+    {
+        public long LatestUpdate { get; set; }
+        public List<Update> Updates { get; set; }
+    }
+}

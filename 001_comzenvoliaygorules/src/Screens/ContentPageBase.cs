@@ -1,0 +1,11 @@
+namespace com.zenvolia.ygorules.Screens
+{
+    public class ContentPageBase
+        : Xamarin.Forms.ContentPage
+    {
+        public ContentPageBase()
+        {
+            
+        }
+    }
+}

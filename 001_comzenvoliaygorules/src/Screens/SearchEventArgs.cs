@@ -1,0 +1,7 @@
+namespace com.zenvolia.ygorules.Screens
+{
+    /// <summary>
+    /// Handler signature for search events.
+    /// </summary>
+    public delegate void OnSearchHandler(object sender, SearchEventArgs e);
+}
