@@ -141,7 +141,7 @@ namespace com.zenvolia.ygorules.Screens
             );
         }
 
-        void results_OnError(object source, ErrorEventArgs e)
+        void results_OnError(object source, Data.ErrorEventArgs e)
         {
             // Errors are only sent to the main thread with nothing done there; loading continues
             // with no message shown.
