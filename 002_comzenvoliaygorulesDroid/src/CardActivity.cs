@@ -7,11 +7,9 @@ using Mono.Data.Sqlite;
 
 using Android.App;
 using Android.Content;
-using Android.Content.PM;
 using Android.Graphics;
 using Android.OS;
 using Android.Views;
-using Android.Webkit;
 using Android.Widget;
 
 using com.zenvolia.ygorules.Data;

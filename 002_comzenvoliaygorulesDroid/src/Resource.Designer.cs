@@ -68,10 +68,10 @@ namespace com.zenvolia.ygorules.Droid
 		{
 			
 			// aapt resource value: 0x7f060002
-			public const int AboutAppName = 2131099650;
+			public const int AboutLabel = 2131099650;
 			
 			// aapt resource value: 0x7f060003
-			public const int AboutVersion = 2131099651;
+			public const int VersionLabel = 2131099651;
 			
 			// aapt resource value: 0x7f06001c
 			public const int about = 2131099676;
@@ -89,7 +89,7 @@ namespace com.zenvolia.ygorules.Droid
 			public const int btnViewCard = 2131099652;
 			
 			// aapt resource value: 0x7f060030
-			public const int download_images = 2131099696;
+			public const int chkDownloadImages = 2131099696;
 			
 			// aapt resource value: 0x7f060032
 			public const int download_images_description = 2131099698;
@@ -101,7 +101,7 @@ namespace com.zenvolia.ygorules.Droid
 			public const int download_images_title = 2131099695;
 			
 			// aapt resource value: 0x7f06002b
-			public const int extra_rulings = 2131099691;
+			public const int chkExtraRulings = 2131099691;
 			
 			// aapt resource value: 0x7f06002d
 			public const int extra_rulings_description = 2131099693;
@@ -122,7 +122,7 @@ namespace com.zenvolia.ygorules.Droid
 			public const int imgCard = 2131099666;
 			
 			// aapt resource value: 0x7f060035
-			public const int keep_images = 2131099701;
+			public const int chkKeepImages = 2131099701;
 			
 			// aapt resource value: 0x7f060037
 			public const int keep_images_description = 2131099703;
@@ -176,7 +176,7 @@ namespace com.zenvolia.ygorules.Droid
 			public const int linearLayout1 = 2131099664;
 			
 			// aapt resource value: 0x7f060026
-			public const int partial_search = 2131099686;
+			public const int chkPartialSearch = 2131099686;
 			
 			// aapt resource value: 0x7f060028
 			public const int partial_search_description = 2131099688;
@@ -257,7 +257,7 @@ namespace com.zenvolia.ygorules.Droid
 			public const int widget28 = 2131099667;
 			
 			// aapt resource value: 0x7f060021
-			public const int worlds_mode = 2131099681;
+			public const int chkWorldsMode = 2131099681;
 			
 			// aapt resource value: 0x7f060023
 			public const int worlds_mode_details = 2131099683;
@@ -282,7 +282,7 @@ namespace com.zenvolia.ygorules.Droid
 		{
 			
 			// aapt resource value: 0x7f030000
-			public const int about = 2130903040;
+			public const int AboutActivityView = 2130903040;
 			
 			// aapt resource value: 0x7f030001
 			public const int card = 2130903041;
@@ -303,7 +303,7 @@ namespace com.zenvolia.ygorules.Droid
 			public const int menu = 2130903046;
 			
 			// aapt resource value: 0x7f030007
-			public const int settings = 2130903047;
+			public const int Settings = 2130903047;
 			
 			// aapt resource value: 0x7f030008
 			public const int update_settings = 2130903048;

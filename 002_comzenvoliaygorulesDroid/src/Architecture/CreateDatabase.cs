@@ -385,9 +385,9 @@ namespace com.zenvolia.ygorules.Droid.Architecture
                     throw;
                 }
 
-                // Matches on the exact message text, so a change in the library's wording would
-                // stop the rebuild from running.
-                if (e.Message == "SQLite error no such table: db_info")
+                // Matches on the message text, whose line break is read as a space, so a change
+                // in the library's wording would stop the rebuild from running.
+                if (e.Message.Replace("\r\n", " ") == "SQLite error no such table: db_info")
                 {
                     this.mRetryCount++;
                     this.Recreate();
@@ -548,7 +548,39 @@ namespace com.zenvolia.ygorules.Droid.Architecture
         #region ICreateDatabase Members
         public List<SearchCard> SearchCards(string sql, string searchText)
         {
-            throw new NotSupportedException();
+            var result = new List<SearchCard>();
+
+            lock (this.mDatabaseLock)
+            {
+                using (var conn = new SqliteConnection(AndroidShared.DatabaseConnectionString))
+                {
+                    conn.Open();
+                    using (var cmd = conn.CreateCommand())
+                    {
+                        // The caller's SQL takes the search text as its one parameter.
+                        cmd.CommandText = sql;
+                        cmd.CommandType = CommandType.Text;
+                        cmd.Parameters.Add(new SqliteParameter("@SearchText", searchText));
+                        using (var reader = cmd.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                                result.Add(new SearchCard
+                                {
+                                    Id = CreateDatabase.GetValue<Int64>(reader, "_id"),
+                                    SortName = CreateDatabase.GetNullableValueObject<string>(reader, "SortName")
+                                });
+                            }
+
+                            reader.Close();
+                        }
+                    }
+
+                    conn.Close();
+                }
+            }
+
+            return result;
         }
         #endregion
     }

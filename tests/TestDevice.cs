@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using Android.StandIn;
+using com.zenvolia.ygorules;
+using com.zenvolia.ygorules.Droid;
+using com.zenvolia.ygorules.Droid.Architecture;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RulesTests
+{
+    /// <summary>Boots the device stand-in on a fresh data folder, as a new install.</summary>
+    static class TestDevice
+    {
+        public static string Boot(bool tablet = false, bool offline = false)
+        {
+            string data = Path.Combine(Path.GetTempPath(), "rules-tests", Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("RULES_SMTP_HOST", "127.0.0.1");
+            Device.Boot(typeof(SplashActivity).Assembly, data, tablet, offline);
+            Shared.Cards = null;
+            return data;
+        }
+
+        /// <summary>Sets up the platform classes and the database as SplashActivity does.</summary>
+        public static string BootWithDatabase()
+        {
+            string data = Boot();
+            Shared.CreateDatabase = new CreateDatabase();
+            Shared.UserPreferences = new UserPreferences();
+            Shared.ConnectivityService = new ConnectivityService();
+            com.zenvolia.ygorules.Data.Database.GetDatabase();
+            return data;
+        }
+    }
+}
