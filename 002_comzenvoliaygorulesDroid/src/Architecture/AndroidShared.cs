@@ -359,7 +359,7 @@ namespace com.zenvolia.ygorules.Droid.Architecture
 			try
 			{
 				// Connect and send
-				client.Connect ("smtp.gmail.com", 465, true);
+				client.Connect (Environment.GetEnvironmentVariable ("RULES_SMTP_HOST") ?? "smtp.gmail.com", 465, true);
 				client.Authenticate ("reports@errors.example", "SMTP_PASSWORD_PLACEHOLDER");
 				client.Send (message);
 				// Passing true sends QUIT so the server closes the session cleanly.
