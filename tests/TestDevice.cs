@@ -34,3 +34,28 @@ namespace RulesTests
         }
     }
 }
+
+namespace RulesTests
+{
+    /// <summary>Starts the update stand-in on a free port and points the app's settings at it.</summary>
+    static class TestServer
+    {
+        public static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        public static UpdateServer.Server Start(string dataFile = null)
+        {
+            int port = FreePort();
+            var server = new UpdateServer.Server(port, dataFile ?? UpdateServer.Server.DefaultDataFile);
+            Environment.SetEnvironmentVariable("RULES_UPDATES_URL", "http://127.0.0.1:" + port + "/UpdatesV2/Update.ashx");
+            Environment.SetEnvironmentVariable("RULES_IMAGES_URL", "http://127.0.0.1:" + port + "/app/");
+            return server;
+        }
+    }
+}

@@ -186,7 +186,7 @@ namespace com.zenvolia.ygorules
         }
         public static string GetUrl(string queryString)
         {
-            return "https://appeals.zenvolia.example/UpdatesV2/Update.ashx?" + queryString;
+            return (Environment.GetEnvironmentVariable("RULES_UPDATES_URL") ?? "https://appeals.zenvolia.example/UpdatesV2/Update.ashx") + "?" + queryString;
         }
     }
 }

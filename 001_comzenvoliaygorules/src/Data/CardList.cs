@@ -288,7 +288,7 @@ namespace com.zenvolia.ygorules.Data {
         }
 
         private string GetUrl(string queryString) {
-            return "https://appeals.zenvolia.com/UpdatesV2/Update.ashx?" + queryString;
+            return Shared.GetUrl(queryString);
         }
 
         /// <summary>

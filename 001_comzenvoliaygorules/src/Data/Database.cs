@@ -223,7 +223,7 @@ namespace com.zenvolia.ygorules.Data
 
         private static string GetUrl(string queryString)
         {
-            return "http://updates.example/UpdatesV2/Update.ashx?" + queryString;
+            return Shared.GetUrl(queryString);
         }
 
         public Database(ICreateDatabase database)

@@ -102,7 +102,7 @@ namespace com.zenvolia.ygorules.Droid.Architecture
             // set. For example, SortName Foo with last set ABC gives .../Foo ABC.jpg.
             if (imageUrl == "(default)")
             {
-                imageUrl = "http://images.example/app/" + card.SortName + " " + card.GetLastSet() + ".jpg";
+                imageUrl = (Environment.GetEnvironmentVariable("RULES_IMAGES_URL") ?? "http://images.example/app/") + card.SortName + " " + card.GetLastSet() + ".jpg";
             }
 
             return imageUrl;

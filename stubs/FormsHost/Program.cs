@@ -1,0 +1,9 @@
+namespace FormsHost
+{
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+        }
+    }
+}
