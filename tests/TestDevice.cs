@@ -32,6 +32,48 @@ namespace RulesTests
             com.zenvolia.ygorules.Data.Database.GetDatabase();
             return data;
         }
+
+        /// <summary>Stores a preference before the app reads it.</summary>
+        public static void Prefer(string name, bool value) => new UserPreferences().UpdateUserPreference(name, value);
+
+        /// <summary>Waits until the condition holds on the UI thread and the app is idle again.</summary>
+        public static void Until(Func<bool> condition)
+        {
+            var end = DateTime.UtcNow.AddSeconds(30);
+            while (DateTime.UtcNow < end)
+            {
+                bool ok = false;
+                Device.Run(() => ok = condition());
+                if (ok)
+                {
+                    Device.WaitIdle(300);
+                    return;
+                }
+                System.Threading.Thread.Sleep(50);
+            }
+            throw new TimeoutException("The app did not get there.");
+        }
+
+        public static T View<T>(int id) where T : Android.Views.View => Device.Top.FindViewById<T>(id);
+
+        public static string Text(int id) => View<Android.Widget.TextView>(id)?.Text;
+
+        public static bool Shown(int id) => View<Android.Views.View>(id)?.Visibility == Android.Views.ViewStates.Visible;
+
+        public static System.Collections.Generic.List<string> Rows()
+        {
+            var adapter = (Android.Widget.SimpleCursorAdapter)View<Android.Widget.ListView>(Android.Resource.Id.List).Adapter;
+            var rows = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < adapter.Count; i++) rows.Add(adapter.GetRowText(i));
+            return rows;
+        }
+
+        /// <summary>Does as the user does, on the UI thread, and waits for the app to settle.</summary>
+        public static void Do(Action action)
+        {
+            Device.Run(action);
+            Device.WaitIdle(300);
+        }
     }
 }
 

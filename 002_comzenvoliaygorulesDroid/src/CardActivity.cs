@@ -102,8 +102,8 @@ namespace com.zenvolia.ygorules.Droid
 		public static CardFragment NewCardFragment(Int64 cardId)
         {
             CardFragment fragment = new CardFragment();
-            // The id goes into Arguments so it survives fragment re-creation; OnCreateView,
-            // however, reads the id from the host Intent.
+            // The id goes into Arguments so it survives fragment re-creation; OnCreateView reads
+            // it from there when the host Intent carries none.
             fragment.Arguments = new Bundle();
             fragment.Arguments.PutLong("id", cardId);
             return fragment;
@@ -151,12 +151,11 @@ namespace com.zenvolia.ygorules.Droid
 				// button.
 				mBtnViewCard.Click += new EventHandler(btnViewCard_Click);
 
-				//	If the Intent has an ID, it takes precedence. We're probably running in Tablet Mode, so we want to 
-				//	open the Intent card instead of the last fragment.
-				CardId = (Int64)Activity.Intent.GetLongExtra("id", 0);
+				//	If the Intent has an ID, it takes precedence. In Tablet Mode the Intent has none, so the
+				//	id comes from the fragment's Arguments.
+				CardId = (Int64)Activity.Intent.GetLongExtra("id", Arguments.GetLong("id", 0));
 
-				// Zero is the default from GetLongExtra, meaning no id was passed, which is the
-				// case on a tablet started from the list.
+				// Zero means neither the Intent nor the Arguments carried an id.
 				if (CardId != 0)
 				{
 					// When starting a new Activity, GetCardInfo should be called.

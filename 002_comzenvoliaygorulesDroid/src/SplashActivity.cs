@@ -40,6 +40,9 @@ namespace com.zenvolia.ygorules.Droid
 			{
 				base.OnCreate (bundle);
 
+				// ShowError posts through this when called from the worker threads below.
+				AndroidShared.CurrentActivity = this;
+
 				// Initialize Any Xamarin Dependencies
 				Shared.CreateDatabase = new CreateDatabase ();
 				Shared.UserPreferences = new UserPreferences ();

@@ -119,7 +119,7 @@ namespace Android.StandIn
         }
 
         /// <summary>Waits until the UI thread has had nothing to do for a quiet spell.</summary>
-        public static void WaitIdle(int quietMs = 600, int maxMs = 30000)
+        public static void WaitIdle(int quietMs = 1500, int maxMs = 30000)
         {
             var end = DateTime.UtcNow.AddMilliseconds(maxMs);
             while (DateTime.UtcNow < end)
