@@ -86,8 +86,14 @@ namespace AndroidDevice
 
         static int IdOf(string name) => (int)Device.ResourceClass.GetNestedType("Id").GetField(name).GetValue(null);
 
-        static T Find<T>(string idName) where T : View =>
-            Device.Top.FindViewById<T>(IdOf(idName)) ?? throw new ArgumentException("no " + typeof(T).Name + " " + idName + " on the screen");
+        /// <summary>A view the user can reach: it and every view around it are shown.</summary>
+        static T Find<T>(string idName) where T : View
+        {
+            var view = Device.Top.FindViewById<T>(IdOf(idName));
+            for (View v = view; v != null; v = v.Parent)
+                if (v.Visibility != ViewStates.Visible) view = null;
+            return view ?? throw new ArgumentException("no " + typeof(T).Name + " " + idName + " on the screen");
+        }
 
         static ListView List() => Device.Top.FindViewById<ListView>(Android.Resource.Id.List) ?? throw new ArgumentException("no list on the screen");
 

@@ -23,6 +23,7 @@ namespace UpdateServer
             mData = JObject.Parse(File.ReadAllText(dataFile));
             mImages = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(dataFile)), "images");
             mListener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            mListener.Prefixes.Add("http://localhost:" + port + "/");
             mListener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
