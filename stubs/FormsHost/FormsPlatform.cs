@@ -24,6 +24,7 @@ namespace FormsHost
         {
             mMainThread = new Thread(() =>
             {
+                SynchronizationContext.SetSynchronizationContext(new MainContext(this));
                 foreach (var action in mQueue.GetConsumingEnumerable())
                 {
                     try { action(); }
@@ -106,6 +107,14 @@ namespace FormsHost
         public void QuitApplication() { }
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+
+        /// <summary>Continuations of awaits begun on the main thread come back to it.</summary>
+        class MainContext : SynchronizationContext
+        {
+            readonly FormsPlatform mPlatform;
+            public MainContext(FormsPlatform platform) { mPlatform = platform; }
+            public override void Post(SendOrPostCallback d, object state) => mPlatform.BeginInvokeOnMainThread(() => d(state));
+        }
 
         class TimerTicker : Ticker
         {
