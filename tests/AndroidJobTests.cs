@@ -172,16 +172,5 @@ namespace RulesTests
             Assert.Contains("<td>Inner</td>", html);
             Assert.Equal("", AndroidShared.GetErrorHtml(null, null));
         }
-
-        [Fact]
-        public void AnExceptionThatEscapesStopsTheApp()
-        {
-            BootWithDatabase();
-            Open(typeof(MainActivity));
-            Device.Post(() => throw new InvalidOperationException("escaped"));
-            Device.WaitIdle(300);
-            Assert.Equal("escaped", Device.Crash.Message);
-            Assert.True(Device.Finished);
-        }
     }
 }

@@ -44,6 +44,7 @@ namespace Android.StandIn
             Tablet = tablet;
             Offline = offline;
             Crash = null;
+            AndroidEnvironment.Reset();
             Stack.Clear();
             Dialogs.Clear();
             var designer = app.GetCustomAttributes(typeof(ResourceDesignerAttribute), false).Cast<ResourceDesignerAttribute>().First();

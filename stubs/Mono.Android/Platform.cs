@@ -86,6 +86,9 @@ namespace Android.Runtime
         public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
 
         internal static void Raise(Exception ex) => UnhandledExceptionRaiser?.Invoke(null, new RaiseThrowableEventArgs(ex));
+
+        /// <summary>A boot is a new process: handlers of an earlier boot are gone.</summary>
+        internal static void Reset() => UnhandledExceptionRaiser = null;
     }
 
     public static class ResourceIdManager
