@@ -20,12 +20,6 @@ namespace RulesTests
     {
         static void Open(Type activity) => Do(() => Application.Context.StartActivity(activity));
 
-        static void OpenCard(long id)
-        {
-            Do(() => Application.Context.StartActivity(new Intent(Application.Context, typeof(CardActivity)).PutExtra("id", id)));
-            Until(() => Device.Top is CardActivity && Text(Id.lblSortName) != "");
-        }
-
         static string ImagePath(long id) => ImageHandler.GetImagePath(ImageHandler.FixImageUrl(Shared.Database.GetCard(id)));
 
         static void ViewImage(long id)

@@ -112,12 +112,6 @@ namespace RulesTests
             }
         }
 
-        static void OpenCard(long id)
-        {
-            Do(() => Application.Context.StartActivity(new Intent(Application.Context, typeof(CardActivity)).PutExtra("id", id)));
-            Until(() => Device.Top is CardActivity && Text(Id.lblSortName) != "");
-        }
-
         [Theory]
         [InlineData(4, "(This card is Forbidden)", "#FF0000")]
         [InlineData(1, "(This card is Limited)", "#CCCC00")]

@@ -14,9 +14,7 @@ namespace RulesTests
         static string Start(bool tablet = false, bool offline = false)
         {
             string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rules-tests", Guid.NewGuid().ToString("N"));
-            Android.StandIn.Device.Offline = offline;
-            Host.Start(data, tablet);
-            Android.StandIn.Device.Offline = offline;
+            Host.Start(data, tablet, offline);
             Host.WaitIdle();
             return data;
         }

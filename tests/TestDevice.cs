@@ -68,6 +68,13 @@ namespace RulesTests
             return rows;
         }
 
+        /// <summary>Opens the card page for this card id, as a tap in the list does on a phone.</summary>
+        public static void OpenCard(long id)
+        {
+            Do(() => Android.App.Application.Context.StartActivity(new Android.Content.Intent(Android.App.Application.Context, typeof(CardActivity)).PutExtra("id", id)));
+            Until(() => Device.Top is CardActivity && Text(com.zenvolia.ygorules.Droid.Resource.Id.lblSortName) != "");
+        }
+
         /// <summary>Does as the user does, on the UI thread, and waits for the app to settle.</summary>
         public static void Do(Action action)
         {

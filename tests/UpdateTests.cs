@@ -82,8 +82,8 @@ namespace RulesTests
         [Fact]
         public async Task CardListUpdateAppliesTheFeedWithProgress()
         {
-            FormsHost.FormsPlatform.Init(false);
             TestDevice.BootWithDatabase();
+            FormsHost.FormsPlatform.Init(false);
             using (TestServer.Start())
             {
                 var list = new CardList();
@@ -103,8 +103,8 @@ namespace RulesTests
         [Fact]
         public async Task CardListUpdateReportsAFailedRequestThroughOnError()
         {
-            FormsHost.FormsPlatform.Init(false);
             TestDevice.BootWithDatabase();
+            FormsHost.FormsPlatform.Init(false);
             Environment.SetEnvironmentVariable("RULES_UPDATES_URL", "http://127.0.0.1:" + TestServer.FreePort() + "/UpdatesV2/Update.ashx");
             var list = new CardList();
             Exception reported = null;

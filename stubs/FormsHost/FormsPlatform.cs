@@ -1,7 +1,6 @@
 // Stand-in for a Xamarin.Forms platform head (none runs here): the platform services Forms asks
-// for, with one main thread that runs BeginInvokeOnMainThread's actions in order.
+// for, on the Android device stand-in's UI thread.
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -15,27 +14,8 @@ namespace FormsHost
 {
     public class FormsPlatform : IPlatformServices, ISystemResourcesProvider
     {
-        readonly BlockingCollection<Action> mQueue = new BlockingCollection<Action>();
-        readonly Thread mMainThread;
-        int mPending;
-        long mLastWork;
-
-        public FormsPlatform()
-        {
-            mMainThread = new Thread(() =>
-            {
-                SynchronizationContext.SetSynchronizationContext(new MainContext(this));
-                foreach (var action in mQueue.GetConsumingEnumerable())
-                {
-                    try { action(); }
-                    catch (Exception ex) { Console.WriteLine("Unhandled: " + ex); }
-                    finally { Interlocked.Exchange(ref mLastWork, DateTime.UtcNow.Ticks); Interlocked.Decrement(ref mPending); }
-                }
-            }) { IsBackground = true, Name = "main" };
-            mMainThread.Start();
-        }
-
-        /// <summary>Hands Forms this platform, with the given idiom.</summary>
+        /// <summary>Hands Forms this platform, with the given idiom. The device stand-in's UI
+        /// thread, started by its boot, is the main thread, as on Android.</summary>
         public static FormsPlatform Init(bool tablet)
         {
             var platform = new FormsPlatform();
@@ -45,38 +25,8 @@ namespace FormsHost
             return platform;
         }
 
-        /// <summary>Runs the action on the main thread and waits for it.</summary>
-        public void Run(Action action)
-        {
-            if (!IsInvokeRequired) { action(); return; }
-            using (var done = new ManualResetEventSlim())
-            {
-                Exception error = null;
-                BeginInvokeOnMainThread(() => { try { action(); } catch (Exception ex) { error = ex; } finally { done.Set(); } });
-                done.Wait();
-                if (error != null) throw new AggregateException(error);
-            }
-        }
-
-        /// <summary>Waits until the main thread has had nothing to do for a quiet spell.</summary>
-        public void WaitIdle(int quietMs = 600, int maxMs = 30000)
-        {
-            var end = DateTime.UtcNow.AddMilliseconds(maxMs);
-            while (DateTime.UtcNow < end)
-            {
-                if (Volatile.Read(ref mPending) == 0 && new TimeSpan(DateTime.UtcNow.Ticks - Interlocked.Read(ref mLastWork)).TotalMilliseconds >= quietMs)
-                    return;
-                Thread.Sleep(50);
-            }
-        }
-
-        public bool IsInvokeRequired => Thread.CurrentThread != mMainThread;
-
-        public void BeginInvokeOnMainThread(Action action)
-        {
-            Interlocked.Increment(ref mPending);
-            mQueue.Add(action);
-        }
+        public bool IsInvokeRequired => !Android.StandIn.Device.OnUiThread;
+        public void BeginInvokeOnMainThread(Action action) => Android.StandIn.Device.Post(action);
 
         public string RuntimePlatform => Device.Android;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
@@ -107,14 +57,6 @@ namespace FormsHost
         public void QuitApplication() { }
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
-
-        /// <summary>Continuations of awaits begun on the main thread come back to it.</summary>
-        class MainContext : SynchronizationContext
-        {
-            readonly FormsPlatform mPlatform;
-            public MainContext(FormsPlatform platform) { mPlatform = platform; }
-            public override void Post(SendOrPostCallback d, object state) => mPlatform.BeginInvokeOnMainThread(() => d(state));
-        }
 
         class TimerTicker : Ticker
         {

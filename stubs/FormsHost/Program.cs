@@ -20,14 +20,13 @@ namespace FormsHost
 {
     public static class Program
     {
-        static FormsPlatform sPlatform;
         static App sApp;
 
         static int Main(string[] args)
         {
             int at = Array.IndexOf(args, "--data");
             string data = at >= 0 && at + 1 < args.Length ? args[at + 1] : "forms-data";
-            Start(data, args.Contains("--tablet"));
+            Start(data, args.Contains("--tablet"), args.Contains("--offline"));
             Show();
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -44,16 +43,16 @@ namespace FormsHost
         }
 
         /// <summary>Boots the platform and creates the app, as a platform head does.</summary>
-        public static App Start(string dataDir, bool tablet)
+        public static App Start(string dataDir, bool tablet, bool offline = false)
         {
-            Android.StandIn.Device.Boot(typeof(SplashActivity).Assembly, dataDir, tablet);
-            sPlatform = FormsPlatform.Init(tablet);
+            Android.StandIn.Device.Boot(typeof(SplashActivity).Assembly, dataDir, tablet, offline);
+            FormsPlatform.Init(tablet);
             Shared.CreateDatabase = new CreateDatabase();
             Shared.UserPreferences = new UserPreferences();
             Shared.ConnectivityService = new ConnectivityService();
             Shared.Cards = null;
             DependencyService.RegisterSingleton<ICreateDatabase>(Shared.CreateDatabase);
-            sPlatform.Run(() =>
+            Android.StandIn.Device.Run(() =>
             {
                 sApp = new App();
                 // The loading screen's progress is printed as it comes.
@@ -64,13 +63,13 @@ namespace FormsHost
             return sApp;
         }
 
-        public static void WaitIdle() => sPlatform.WaitIdle();
+        public static void WaitIdle() => Android.StandIn.Device.WaitIdle();
 
         public static void Command(string line)
         {
             string[] parts = line.Split(new[] { ' ' }, 2);
             string arg = parts.Length > 1 ? parts[1] : string.Empty;
-            sPlatform.Run(() =>
+            Android.StandIn.Device.Run(() =>
             {
                 switch (parts[0])
                 {
@@ -145,7 +144,7 @@ namespace FormsHost
         public static string Screen()
         {
             var sb = new StringBuilder();
-            sPlatform.Run(() =>
+            Android.StandIn.Device.Run(() =>
             {
                 Page root = sApp.MainPage;
                 if (root is NavigationPage nav && nav.RootPage is TabbedPage tabs)
@@ -170,7 +169,7 @@ namespace FormsHost
 
         static void Show()
         {
-            sPlatform.WaitIdle(1500);
+            WaitIdle();
             Console.Write(Screen());
             Console.Out.Flush();
         }

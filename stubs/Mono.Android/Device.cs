@@ -79,6 +79,8 @@ namespace Android.StandIn
 
         static void Loop()
         {
+            // As on Android, awaits begun on the UI thread come back to it.
+            SynchronizationContext.SetSynchronizationContext(new UiContext());
             foreach (var action in sQueue.GetConsumingEnumerable())
             {
                 try
@@ -96,6 +98,11 @@ namespace Android.StandIn
                     Interlocked.Decrement(ref sPending);
                 }
             }
+        }
+
+        class UiContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => Device.Post(() => d(state));
         }
 
         public static bool OnUiThread => System.Threading.Thread.CurrentThread == UiThread;
