@@ -557,7 +557,7 @@ namespace com.zenvolia.ygorules.Droid.Architecture
                     conn.Open();
                     using (var cmd = conn.CreateCommand())
                     {
-                        // The caller's SQL takes the search text as its one parameter.
+                        // The caller's SQL takes the search text as its parameter @SearchText.
                         cmd.CommandText = sql;
                         cmd.CommandType = CommandType.Text;
                         cmd.Parameters.Add(new SqliteParameter("@SearchText", searchText));
