@@ -3,13 +3,9 @@
 // SplashActivity does, creates App and sends its first page Appearing, then reads typed commands
 // and prints the current page.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
-using System.Windows.Input;
 using com.zenvolia.ygorules;
 using com.zenvolia.ygorules.Dependencies;
 using com.zenvolia.ygorules.Droid;
