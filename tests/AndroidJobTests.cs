@@ -68,6 +68,57 @@ namespace RulesTests
         }
 
         [Fact]
+        public void LeavingTheImageScreenBeforeTheImageArrivesKeepsTheAppRunning()
+        {
+            BootWithDatabase();
+            Prefer("download_images", false);
+            // An image host that answers only once the user has left the image screen.
+            int port = TestServer.FreePort();
+            var host = new System.Net.HttpListener();
+            host.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            host.Start();
+            Environment.SetEnvironmentVariable("RULES_IMAGES_URL", "http://127.0.0.1:" + port + "/app/");
+            var left = new ManualResetEventSlim();
+            var answered = System.Threading.Tasks.Task.Run(() =>
+            {
+                var context = host.GetContext();
+                left.Wait();
+                byte[] image = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(UpdateServer.Server.DefaultDataFile), "images", "Azure Lantern Drake GLM-014.jpg"));
+                context.Response.OutputStream.Write(image, 0, image.Length);
+                context.Response.Close();
+            });
+            File.Delete(ImagePath(1));
+            OpenCard(1);
+            Do(() => View<Button>(Id.btnViewCard).PerformClick());
+            Until(() => Device.Top is CardImageActivity);
+            Do(Device.Back);
+            left.Set();
+            answered.Wait();
+            Until(() => File.Exists(ImagePath(1)));
+            Thread.Sleep(500);
+            Assert.Null(Device.Crash);
+            Assert.IsType<CardActivity>(Device.Top);
+            File.Delete(ImagePath(1));
+            host.Close();
+        }
+
+        [Fact]
+        public void ACardThatCannotBeReadShowsTheError()
+        {
+            BootWithDatabase();
+            Prefer("download_images", false);
+            using (var conn = new Mono.Data.Sqlite.SqliteConnection(AndroidShared.DatabaseConnectionString))
+            {
+                conn.Open();
+                new Mono.Data.Sqlite.SqliteCommand("ALTER TABLE Card RENAME TO OldCard", conn).ExecuteNonQuery();
+            }
+            Do(() => Application.Context.StartActivity(new Intent(Application.Context, typeof(CardActivity)).PutExtra("id", 1L)));
+            Until(() => Device.Dialogs.Count == 1);
+            Assert.Equal("Error", Device.Dialogs[0].Title);
+            Assert.Contains("no such table: Card", Device.Dialogs[0].Message);
+        }
+
+        [Fact]
         public void DownloadImagesFetchesTheImageWhenTheCardPageOpens()
         {
             BootWithDatabase();
@@ -99,6 +150,12 @@ namespace RulesTests
             Assert.Equal("judge", Text(Id.txtUsername));
             Assert.Equal("secret", Text(Id.txtPassword));
             Assert.True(View<CheckBox>(Id.chkWorldsMode).Checked);
+
+            // Left for a moment and resumed, the screen still stores what is changed.
+            Open(typeof(AboutActivity));
+            Do(Device.Back);
+            Do(() => View<CheckBox>(Id.chkWorldsMode).Checked = false);
+            Assert.False(Shared.WorldsMode);
         }
 
         [Fact]

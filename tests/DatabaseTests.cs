@@ -39,6 +39,19 @@ namespace RulesTests
         }
 
         [Fact]
+        public void AnOlderDatabaseIsReplacedByTheAssetOnTheNextStart()
+        {
+            TestDevice.BootWithDatabase();
+            using (var conn = new SqliteConnection(AndroidShared.DatabaseConnectionString))
+            {
+                conn.Open();
+                new SqliteCommand("UPDATE Card SET SortName = 'Old Name' WHERE _id = 1; PRAGMA user_version = 13", conn).ExecuteNonQuery();
+            }
+            Database.GetDatabase();
+            Assert.Equal("Azure Lantern Drake", Shared.Database.GetCard(1).SortName);
+        }
+
+        [Fact]
         public void AddUpdateDeleteAndRead()
         {
             TestDevice.BootWithDatabase();

@@ -32,7 +32,12 @@ namespace RulesTests
             throw new InvalidOperationException("The mail stand-in did not start.");
         }
 
-        public MimeMessage[] Messages() => Directory.GetFiles(Folder, "*.eml").OrderBy(f => f).Select(f => MimeMessage.Load(f)).ToArray();
+        /// <summary>The messages received, once at least this many have arrived (reports are sent off the UI thread).</summary>
+        public MimeMessage[] Messages(int atLeast = 0)
+        {
+            for (int i = 0; i < 300 && Directory.GetFiles(Folder, "*.eml").Length < atLeast; i++) Thread.Sleep(100);
+            return Directory.GetFiles(Folder, "*.eml").OrderBy(f => f).Select(f => MimeMessage.Load(f)).ToArray();
+        }
 
         public void Dispose() => mServer.Kill();
     }
@@ -54,7 +59,7 @@ namespace RulesTests
         public void ShownErrorArrivesAsOneReport()
         {
             Do(() => AndroidShared.ShowError(new InvalidOperationException("Report me"), Device.Top));
-            var html = mMail.Messages().Single().HtmlBody;
+            var html = mMail.Messages(1).Single().HtmlBody;
             Assert.Contains("<td class=\"FL\">Message</td><td>Report me</td>", html);
             Assert.Contains("<td class=\"FL\">Error Type</td><td>System.InvalidOperationException</td>", html);
             Assert.Contains("<td class=\"FL\">Partial Search</td><td>False</td>", html);
@@ -74,11 +79,30 @@ namespace RulesTests
         public void TheInnerExceptionsTableIsNestedInTheReport()
         {
             Do(() => AndroidShared.ShowError(new Exception("Outer", new TimeoutException("Inner cause")), Device.Top));
-            var html = mMail.Messages().Single().HtmlBody;
+            var html = mMail.Messages(1).Single().HtmlBody;
             int inner = html.IndexOf("Inner Exception");
             Assert.True(inner > 0);
             Assert.True(html.IndexOf("<table", inner) < html.IndexOf("<td>Inner cause</td>"));
             Assert.EndsWith("</table></td></tr></table></body></html>", html);
+        }
+
+        [Fact]
+        public void ASilentMailServerDoesNotHoldTheUiThread()
+        {
+            // A mail server that takes the connection and never answers.
+            var silent = new TcpListener(System.Net.IPAddress.Parse("127.0.0.2"), 465);
+            silent.Start();
+            Environment.SetEnvironmentVariable("RULES_SMTP_HOST", "127.0.0.2");
+            try
+            {
+                Device.Post(() => AndroidShared.ShowError(new Exception("Slow report"), Device.Top));
+                Assert.True(System.Threading.Tasks.Task.Run(() => Device.Run(() => { })).Wait(5000));
+                Assert.Equal("Slow report", Device.Dialogs.Single().Message);
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
 
         [Fact]
@@ -87,7 +111,7 @@ namespace RulesTests
             Device.Post(() => throw new InvalidOperationException("escaped"));
             Device.WaitIdle(300);
             Assert.True(Device.Finished);
-            Assert.Contains("<td>escaped</td>", mMail.Messages().Single().HtmlBody);
+            Assert.Contains("<td>escaped</td>", mMail.Messages(1).Single().HtmlBody);
         }
     }
 }

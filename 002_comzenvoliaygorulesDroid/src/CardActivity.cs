@@ -241,8 +241,14 @@ namespace com.zenvolia.ygorules.Droid
             try
             {
 				// Runs on the worker thread; mCard is shared with the UI thread and the click
-				// handler.
-				mCard = Shared.Database.GetCard(CardId);
+				// handler. A card chosen meanwhile through ChangeCard is left to its own thread.
+				Int64 cardId = CardId;
+				Card card = Shared.Database.GetCard(cardId);
+				if (cardId != CardId)
+				{
+					return;
+				}
+				mCard = card;
 
 				//	Place all UI operations to the UI thread to prevent InvalidOperationExceptions
 				Activity.RunOnUiThread(FillCardInfo);
@@ -265,9 +271,9 @@ namespace com.zenvolia.ygorules.Droid
             }
 			catch (Exception ex)
 			{
-				// A failure is recorded here, but FillCardInfo was queued only on success, so this
-				// path reports only through a later FillCardInfo call.
+				// The failure is recorded and FillCardInfo is queued to show it on the UI thread.
 				mThreadException = ex;
+				Activity?.RunOnUiThread(FillCardInfo);
 			}
         }
 
@@ -643,9 +649,9 @@ namespace com.zenvolia.ygorules.Droid
 				int height = mImageView.Height;
 				int width = mImageView.Width;
 
-				// Blocks this worker thread until the root view has been laid out; if layout never
-				// happens, this loop never ends.
-				while (mView.Height < 1)
+				// Blocks this worker thread until the root view has been laid out, or until the
+				// fragment is detached from its Activity.
+				while (mView.Height < 1 && Activity != null)
 				{
 					Thread.Sleep(100);
 				}
@@ -677,8 +683,9 @@ namespace com.zenvolia.ygorules.Droid
 				mThreadException = ex;
 			}
 
-			//	Place all UI operations to the UI thread to prevent InvalidOperationExceptions
-			Activity.RunOnUiThread(DownloadImageComplete);
+			//	Place all UI operations to the UI thread to prevent InvalidOperationExceptions; a
+			//	fragment already detached from its Activity has no screen to update.
+			Activity?.RunOnUiThread(DownloadImageComplete);
 		}
 
 		/// <summary>

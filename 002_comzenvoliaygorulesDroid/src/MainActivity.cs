@@ -187,8 +187,8 @@ namespace com.zenvolia.ygorules.Droid
 		/// </returns>
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-			// Without attachToRoot=false the inflated layout is also added to the container.
-			return inflater.Inflate(Resource.Layout.main, container);
+			// attachToRoot=false: the fragment manager adds the view to the container itself.
+			return inflater.Inflate(Resource.Layout.main, container, false);
 		}
 
 		/// <summary>
@@ -267,9 +267,10 @@ namespace com.zenvolia.ygorules.Droid
 			try
 			{
 				base.OnPause();
-				// The cursor is no longer managed while paused; OnResume queries again and manages
-				// the new cursor.
+				// The cursor is no longer managed while paused, so it is closed here; OnResume
+				// queries again and manages the new cursor.
 				Activity.StopManagingCursor(mCursor);
+				mCursor?.Close();
 			}
 			catch (Exception ex)
 			{
@@ -328,9 +329,9 @@ namespace com.zenvolia.ygorules.Droid
 				// item id.
 				SimpleCursorAdapter adapter = new SimpleCursorAdapter(Activity, Resource.Layout.card_list_item, mCursor, dataColumns, viewIds);
               
-                // Column 0 of the cursor is _id, so that is the text the filter converts each row
-                // to.
-                adapter.StringConversionColumn = 0;
+                // Column 1 of the cursor is SortName, so that is the text the filter converts each
+                // row to.
+                adapter.StringConversionColumn = 1;
 
 				//	Custom provider used when the list's text filter is applied
 				adapter.FilterQueryProvider = new FilterQueryProvider(Activity);

@@ -86,17 +86,16 @@ namespace com.zenvolia.ygorules.Droid
 		}
 		#endregion
 
-		#region OnPause
+		#region OnDestroy
 		/// <summary>
-		/// Everything attached in OnCreate is detached here, and OnCreate does not run again on
-		/// resume, so after a pause the controls no longer update Shared and progress messages stop
-		/// reaching the status label.
+		/// Everything attached in OnCreate is detached here, when the screen is destroyed, so a
+		/// pause and resume keep the controls updating Shared and the status label.
 		/// </summary>
-		protected override void OnPause ()
+		protected override void OnDestroy ()
 		{
 			try
 			{
-				base.OnPause ();
+				base.OnDestroy ();
 
 				// Remove View Event Handlers
 				this.mBtnGetUpdates.Click -= this.btnGetUpdates_Click;

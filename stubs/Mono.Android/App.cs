@@ -39,6 +39,9 @@ namespace Android.App
 
         public virtual void OnCreate() { }
 
+        internal readonly List<IActivityLifecycleCallbacks> LifecycleCallbacks = new List<IActivityLifecycleCallbacks>();
+        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => LifecycleCallbacks.Add(callback);
+
         public interface IActivityLifecycleCallbacks
         {
             void OnActivityCreated(Activity activity, Bundle savedInstanceState);
@@ -100,6 +103,7 @@ namespace Android.App
         {
             Intent = intent;
             OnCreate(null);
+            Application.Current?.LifecycleCallbacks.ForEach(c => c.OnActivityCreated(this, null));
             FragmentManager.DispatchActivityCreated();
             PerformResume();
         }
@@ -120,7 +124,7 @@ namespace Android.App
 
         internal void PerformDestroy()
         {
-            FragmentManager.Dispatch(f => f.OnDestroy());
+            FragmentManager.Dispatch(f => { f.OnDestroy(); f.Activity = null; });
             OnDestroy();
             foreach (var cursor in mCursors) cursor.Close();
         }

@@ -115,6 +115,9 @@ namespace Android.Database.Sqlite
         public SQLiteDatabase ReadableDatabase => GetDatabase();
         public SQLiteDatabase WritableDatabase => GetDatabase();
 
+        /// <summary>Drops the open database; the next read opens the file again.</summary>
+        public void Close() => mDatabase = null;
+
         public abstract void OnCreate(SQLiteDatabase db);
         public abstract void OnUpgrade(SQLiteDatabase db, int oldVersion, int newVersion);
 

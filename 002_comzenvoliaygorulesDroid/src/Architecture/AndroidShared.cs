@@ -59,9 +59,9 @@ namespace com.zenvolia.ygorules.Droid.Architecture
 			// A Warning still shows the dialog but is never mailed.
 			if (!(ex is Warning))
 			{
-				// Runs on the UI thread after Show, so the mail is sent before this method
-				// returns.
-				EmailError (ex, context);
+				// Sent on a worker thread, so the UI thread is not held while the mail server
+				// answers.
+				System.Threading.Tasks.Task.Run (() => EmailError (ex, context));
 			}
 		}
 	    
@@ -109,9 +109,8 @@ namespace com.zenvolia.ygorules.Droid.Architecture
 				if (!(String.IsNullOrWhiteSpace (ex.Message))) { error.Append (ex.Message); }
 				error.Append ("</td></tr>");
 				error.Append ("<tr><td class=\"FL\">Stacktrace</td><td>");
-				// Only CRLF pairs become breaks, so a trace with bare LF line endings stays on one
-				// line.
-				if (!(String.IsNullOrWhiteSpace (ex.StackTrace))) { error.Append (ex.StackTrace.Replace ("\r\n", "<br>")); }
+				// CRLF pairs and bare LF line endings both become breaks.
+				if (!(String.IsNullOrWhiteSpace (ex.StackTrace))) { error.Append (ex.StackTrace.Replace ("\r\n", "\n").Replace ("\n", "<br>")); }
 				error.Append ("</td></tr>");
 				error.Append ("<tr><td class=\"FL\">Error Type</td><td>");
 				if (!(ex.GetType () == null))

@@ -379,7 +379,7 @@ namespace com.zenvolia.ygorules.Droid.Architecture
             catch (SqliteException e)
             {
                 // The rebuild stops after the count passes 3 and the exception is rethrown; a
-                // different SQLite error is swallowed and the defaults are returned.
+                // different SQLite error is rethrown as well.
                 if (this.mRetryCount > 3)
                 {
                     throw;
@@ -394,6 +394,10 @@ namespace com.zenvolia.ygorules.Droid.Architecture
                     var database = new Database(Shared.CreateDatabase);
                     database.MakeDefaultDatabase();
                     dbInfo = this.GetDatabaseInfo();
+                }
+                else
+                {
+                    throw;
                 }
             }
 

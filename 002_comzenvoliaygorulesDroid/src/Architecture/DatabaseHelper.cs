@@ -18,8 +18,8 @@ namespace com.zenvolia.ygorules.Droid.Architecture
         /// </summary>
         private const string cDatabaseName = "ygo20150514.mp3";
         /// <summary>
-        /// Raising this number makes OnUpgrade run for an existing install, which flags the copied
-        /// file to be replaced on the next CopyDatabase.
+        /// Raising this number makes OnUpgrade run for an existing install, which has CopyDatabase
+        /// replace the copied file.
         /// </summary>
         private const int cDatabaseVersion = 14;
         private readonly Context mContext;
@@ -105,10 +105,12 @@ namespace com.zenvolia.ygorules.Droid.Architecture
                 Directory.CreateDirectory(Path.GetDirectoryName(databasePath));
             }
 
-            // mNeedsUpgrade is only true if OnUpgrade already ran on this helper, so a
-            // DatabasePath read must come first for an upgrade to take effect.
-            if (File.Exists(databasePath) && mNeedsUpgrade)
+            // Reading DatabasePath opens the existing file, which runs OnUpgrade and sets
+            // mNeedsUpgrade when the file's version is older than cDatabaseVersion.
+            if (File.Exists(databasePath) && DatabasePath != null && mNeedsUpgrade)
             {
+                // The helper's open database still reads the old file, so it is closed first.
+                Close();
                 File.Delete(databasePath);
             }
 

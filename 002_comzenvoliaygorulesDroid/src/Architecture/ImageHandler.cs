@@ -45,11 +45,25 @@ namespace com.zenvolia.ygorules.Droid.Architecture
                         // A cancelled download is dropped quietly and nothing is saved.
                         return;
                     }
+                    finally
+                    {
+                        webClient.Dispose();
+                    }
 
-                    // Save the image locally
-                    FileStream fs = new FileStream(localPath, FileMode.OpenOrCreate);
-                    fs.Write(imageData, 0, imageData.Length);
-                    fs.Close();
+                    // Save the image locally; a failed write removes the partial file, so the
+                    // image is downloaded again next time.
+                    try
+                    {
+                        using (FileStream fs = new FileStream(localPath, FileMode.OpenOrCreate))
+                        {
+                            fs.Write(imageData, 0, imageData.Length);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        File.Delete(localPath);
+                        throw;
+                    }
                 }
             }
             catch (WebException ex)

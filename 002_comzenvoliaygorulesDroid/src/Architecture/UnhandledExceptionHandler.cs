@@ -64,6 +64,9 @@ namespace com.zenvolia.ygorules.Droid.Architecture
 			// that use Application.Context are attached.
 			base.OnCreate();
 
+			// Registers this class for the activity lifecycle callbacks, so OnActivityCreated runs.
+			RegisterActivityLifecycleCallbacks(this);
+
 			// Runs for exceptions that escape to the Android runtime; the crash report is e-mailed
 			// before the process goes down. Both hooks are needed because managed exceptions on
 			// other threads reach only the AppDomain event.
