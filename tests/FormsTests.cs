@@ -36,6 +36,18 @@ namespace RulesTests
         }
 
         [Fact]
+        public void AnUnreadableDatabaseIsReportedAndTheMenuStaysClosed()
+        {
+            string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rules-tests", Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "databases"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(data, "databases", "ygo20150514.mp3"), new string('x', 200));
+            Host.Start(data, false, true);
+            Host.WaitIdle();
+            Assert.IsType<LoadingScreen>(Application.Current.MainPage);
+            Assert.StartsWith("Error: File opened that is not a database file", Host.Alerts.Single());
+        }
+
+        [Fact]
         public void SearchNarrowsTheListAndTheClearIconEmptiesIt()
         {
             using (TestServer.Start())
@@ -94,6 +106,7 @@ namespace RulesTests
                 Assert.False(Shared.ExtraRulings);
                 Assert.Equal("judge", Shared.UpdatesUsername);
                 Assert.Equal("secret", Shared.UpdatesPassword);
+                Assert.DoesNotContain("secret", Host.Screen());
             }
         }
 
@@ -103,6 +116,7 @@ namespace RulesTests
             using (TestServer.Start())
             {
                 Start(offline: true);
+                Assert.Equal(6, Rows().Length);
                 Assert.NotNull(Shared.Database.GetCard(4));
                 Android.StandIn.Device.Offline = false;
                 Host.Command("tab Settings");

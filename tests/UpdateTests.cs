@@ -48,6 +48,38 @@ namespace RulesTests
         }
 
         [Fact]
+        public async Task UpdateDatabaseSendsTheSignInAsTyped()
+        {
+            TestDevice.BootWithDatabase();
+            // A service that records what the update request carries.
+            int port = TestServer.FreePort();
+            var service = new HttpListener();
+            service.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            service.Start();
+            Environment.SetEnvironmentVariable("RULES_UPDATES_URL", "http://127.0.0.1:" + port + "/UpdatesV2/Update.ashx");
+            var served = Task.Run(() =>
+            {
+                while (true)
+                {
+                    var context = service.GetContext();
+                    var query = context.Request.QueryString;
+                    string answer = query["t"] == "v" ? "{\"success\":\"success\",\"Activate\":true}"
+                        : query["t"] == "e" ? "{\"success\":\"success\",\"latestUpdate\":1}"
+                        : "{\"success\":\"success\",\"Updates\":{\"LatestUpdate\":1,\"Updates\":[]}}";
+                    byte[] body = System.Text.Encoding.UTF8.GetBytes(answer);
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                    if (query["t"] == "u") return query;
+                }
+            });
+            await Database.UpdateDatabase("Tom & Jerry", "a+b=c");
+            var sent = await served;
+            service.Close();
+            Assert.Equal("Tom & Jerry", sent["yu"]);
+            Assert.Equal("a+b=c", sent["yp"]);
+        }
+
+        [Fact]
         public async Task ServiceThatDoesNotActivateLeavesTheCardsAlone()
         {
             TestDevice.BootWithDatabase();

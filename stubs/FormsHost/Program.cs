@@ -18,6 +18,9 @@ namespace FormsHost
     {
         static App sApp;
 
+        /// <summary>The alerts the app has shown, as "title: message"; each is answered with its button.</summary>
+        public static readonly List<string> Alerts = new List<string>();
+
         static int Main(string[] args)
         {
             int at = Array.IndexOf(args, "--data");
@@ -48,9 +51,21 @@ namespace FormsHost
             Shared.ConnectivityService = new ConnectivityService();
             Shared.Cards = null;
             DependencyService.RegisterSingleton<ICreateDatabase>(Shared.CreateDatabase);
+            Alerts.Clear();
+            MessagingCenter.Unsubscribe<Page, Xamarin.Forms.Internals.AlertArguments>(Alerts, "Xamarin.SendAlert");
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(Alerts, "Xamarin.SendAlert", (page, alert) =>
+            {
+                Alerts.Add(alert.Title + ": " + alert.Message);
+                Console.WriteLine("alert: " + alert.Title + ": " + alert.Message + " [" + alert.Cancel + "]");
+                alert.SetResult(false);
+            });
             Android.StandIn.Device.Run(() =>
             {
                 sApp = new App();
+                // As a head's renderers do, each page the app shows is marked as on the platform,
+                // so its alerts are sent.
+                Shown(sApp.MainPage);
+                sApp.DescendantAdded += (sender, e) => { if (e.Element is Page page) Shown(page); };
                 // The loading screen's progress is printed as it comes.
                 var progress = All<Label>(sApp.MainPage).First();
                 progress.PropertyChanged += (sender, e) => { if (e.PropertyName == Label.TextProperty.PropertyName) Console.WriteLine("loading: " + progress.Text); };
@@ -58,6 +73,8 @@ namespace FormsHost
             });
             return sApp;
         }
+
+        static void Shown(Page page) => page.IsPlatformEnabled = true;
 
         public static void WaitIdle() => Android.StandIn.Device.WaitIdle();
 
@@ -153,7 +170,7 @@ namespace FormsHost
                     switch (e)
                     {
                         case Label label when !string.IsNullOrEmpty(label.Text): sb.AppendLine(label.Text + (label.TextColor != Color.Default && label.TextColor != Color.Black ? "   {" + label.TextColor.ToHex() + "}" : "")); break;
-                        case Entry entry: sb.AppendLine("[entry] " + entry.Text); break;
+                        case Entry entry: sb.AppendLine("[entry] " + (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)); break;
                         case Switch sw: sb.AppendLine("[switch " + switches++ + "] " + (sw.IsToggled ? "on" : "off")); break;
                         case Button button: sb.AppendLine("[button] " + button.Text); break;
                         case ListView list: Rows(list).Select((r, i) => "  " + i + ": " + r).ToList().ForEach(r => sb.AppendLine(r)); break;

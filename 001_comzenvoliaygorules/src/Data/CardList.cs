@@ -254,14 +254,16 @@ namespace com.zenvolia.ygorules.Data {
         }
 
         public async Task LoadAppData(GetDataCallback callback, string username, string password, bool includeYcsUpdates) {
-            // Without a connection nothing is loaded at all, including the local card list and the
-            // callback.
+            // Without a connection only the locally stored cards are loaded, then the callback runs.
             if (Shared.IsNetworkConnected) {
                 try {
                     await Update(includeYcsUpdates, username, password, callback);
                 } catch (Exception e) {
                     ReportError(e);
                 }
+            } else {
+                SetCardList();
+                callback();
             }
         }
 
@@ -294,7 +296,7 @@ namespace com.zenvolia.ygorules.Data {
         /// <summary>
         /// A null value becomes an empty parameter rather than causing an exception.
         /// </summary>
-        private static string Escape(string value) {
+        internal static string Escape(string value) {
             return value == null ? string.Empty : Uri.EscapeDataString(value);
         }
 
@@ -315,7 +317,7 @@ namespace com.zenvolia.ygorules.Data {
             callback();
 
             try {
-                HttpClient client = new HttpClient(new NativeMessageHandler());
+                using HttpClient client = new HttpClient(new NativeMessageHandler());
 
                 if (Xamarin.Forms.Device.OS == TargetPlatform.iOS && !Shared.DatabaseInfo.IsActivated()) {
                     string response = await client.GetStringAsync(GetUrl("t=v"));

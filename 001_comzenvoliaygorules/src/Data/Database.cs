@@ -33,7 +33,7 @@ namespace com.zenvolia.ygorules.Data
 
         public static async Task UpdateDatabase(string username, string password)
         {
-            HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler());
+            using HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler());
 
             if (!Shared.DatabaseInfo.IsActivated())
             {
@@ -72,7 +72,7 @@ namespace com.zenvolia.ygorules.Data
 
             //Updates available. Download them.
             FireUpdate("Updates available. Downloading now.");
-            string response3 = await client.GetStringAsync(GetUrl(string.Format("t=u&s={0}&yu={1}&yp={2}", latestUpdateRecordApplied, username, password)));
+            string response3 = await client.GetStringAsync(GetUrl(string.Format("t=u&s={0}&yu={1}&yp={2}", latestUpdateRecordApplied, CardList.Escape(username), CardList.Escape(password))));
             string jsonString3 = response3;
             UpdateResponse responseJson3 = JsonConvert.DeserializeObject<UpdateResponse>(jsonString3);
             if (!responseJson3.IsGoodResponse())
@@ -181,12 +181,12 @@ namespace com.zenvolia.ygorules.Data
         {
             if (Shared.IsValidYcsUpdatesUser)
             {
-                HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler());
+                using HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler());
                 long latestYcsUpdateRecordApplied = Shared.DatabaseInfo.LatestYcsUpdateRecordApplied;
 
                 //See if YCS updates are available.
                 FireUpdate("Checking if updates are available.");
-                string response2 = await client.GetStringAsync(GetUrl("t=e&yu=" + Shared.UpdatesUsername + "&yp=" + Shared.UpdatesPassword));
+                string response2 = await client.GetStringAsync(GetUrl("t=e&yu=" + CardList.Escape(Shared.UpdatesUsername) + "&yp=" + CardList.Escape(Shared.UpdatesPassword)));
                 string jsonString2 = response2;
                 UpdateResponse responseJson2 = JsonConvert.DeserializeObject<UpdateResponse>(jsonString2);
                 if (!responseJson2.IsGoodResponse() ||
@@ -198,7 +198,7 @@ namespace com.zenvolia.ygorules.Data
 
                 //YCS Updates available. Download them.
                 FireUpdate("YCS Updates available. Downloading now.");
-                string response3 = await client.GetStringAsync(GetUrl(string.Format("t=y&s={0}&yu={1}&yp={2}", latestYcsUpdateRecordApplied, Shared.UpdatesUsername, Shared.UpdatesPassword)));
+                string response3 = await client.GetStringAsync(GetUrl(string.Format("t=y&s={0}&yu={1}&yp={2}", latestYcsUpdateRecordApplied, CardList.Escape(Shared.UpdatesUsername), CardList.Escape(Shared.UpdatesPassword))));
                 string jsonString3 = response3;
                 UpdateResponse responseJson3 = JsonConvert.DeserializeObject<UpdateResponse>(jsonString3);
                 if (!responseJson3.IsGoodResponse())

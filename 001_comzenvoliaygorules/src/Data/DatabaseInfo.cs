@@ -20,7 +20,7 @@ namespace com.zenvolia.ygorules.Data
 
         public async Task CheckActivation()
         {
-            HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler());
+            using HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler());
             if (!IsActivated())
             {
                 string response = await client.GetStringAsync(Shared.GetUrl("t=v"));

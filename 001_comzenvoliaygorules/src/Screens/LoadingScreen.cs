@@ -84,8 +84,8 @@ namespace com.zenvolia.ygorules.Screens
         {
             try
             {
-                // AppLaunch swallows its own exceptions, so this await completes even when loading
-                // fails and the menu still opens.
+                // A failed setup in AppLaunch is shown there and rethrown, so the menu does not
+                // open without a database.
                 await Task.Run(() => this.AppLaunch());
 
                 Page newPage = new NavigationPage(new MenuPage());
@@ -120,7 +120,11 @@ namespace com.zenvolia.ygorules.Screens
 
                 await results.LoadAppData(c, Shared.UpdatesUsername, Shared.UpdatesPassword, Shared.IsValidYcsUpdatesUser);
             }
-            catch(Exception) {}
+            catch(Exception ex)
+            {
+                this.results_OnError(this, new Data.ErrorEventArgs(ex));
+                throw;
+            }
         }
 
         void results_ProgressUpdate(object source, ProgressUpdateEventArgs e)
@@ -143,9 +147,9 @@ namespace com.zenvolia.ygorules.Screens
 
         void results_OnError(object source, Data.ErrorEventArgs e)
         {
-            // Errors are only sent to the main thread with nothing done there; loading continues
-            // with no message shown.
-            Device.BeginInvokeOnMainThread(() => {});
+            // Errors are shown on the main thread over whichever page is current, since the
+            // Settings screen's updates report through this card list too.
+            Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.DisplayAlert("Error", e.Error.Message, "OK"));
         }
 
         void GetDataCallback() {}

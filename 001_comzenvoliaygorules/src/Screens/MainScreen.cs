@@ -174,10 +174,15 @@ namespace com.zenvolia.ygorules.Screens
 			txtSearch.TextChanged += txtSearch_TextChanged;
 			txtSearch.Completed += txtSearch_Completed;
 
-			// The clear icon is given no image source, so it shows only when one is set elsewhere;
-			// the tap still clears the text.
+			// The clear icon; a tap clears the text.
 			Image iCommand2 = new Image
 			{
+				Source = Device.OnPlatform<ImageSource>
+				(
+					ImageSource.FromFile("clear.png"),
+					ImageSource.FromResource("com.zenvolia.ygorules.Resources.clear.png"),
+					ImageSource.FromResource("")
+				),
 				HeightRequest = 35,
 				Aspect = Aspect.AspectFit
 			};

@@ -59,7 +59,7 @@ namespace com.zenvolia.ygorules.Screens
             mTxtUsername.TextChanged += txt_TextChanged;
 
             var lblPassword = GetTextLabel("Password");
-            mTxtPassword = new Entry { Text = Shared.UpdatesPassword,BackgroundColor = Color.FromHex("#F2F2F2"),TextColor = Color.Black};
+            mTxtPassword = new Entry { Text = Shared.UpdatesPassword,IsPassword = true,BackgroundColor = Color.FromHex("#F2F2F2"),TextColor = Color.Black};
             mTxtPassword.TextChanged += txt_TextChanged;
 
             var layout = new Grid
@@ -133,8 +133,8 @@ namespace com.zenvolia.ygorules.Screens
         {
             try
             {
-                // Dims the page while the load runs; the finally-less catch means an exception
-                // skips the restore below and leaves the page dimmed.
+                // Dims the page while the load runs; an exception restores it in the catch below
+                // and is shown to the user.
                 Content.BackgroundColor = Color.Black;
                 Content.Opacity = 0.5;
                 
@@ -147,7 +147,12 @@ namespace com.zenvolia.ygorules.Screens
                 Content.BackgroundColor = Color.White;
                 Content.Opacity = 1;
             }
-            catch (Exception) {}
+            catch (Exception ex)
+            {
+                Content.BackgroundColor = Color.White;
+                Content.Opacity = 1;
+                await DisplayAlert("Error", ex.Message, "OK");
+            }
         }
 
         /// <summary>
@@ -212,7 +217,7 @@ namespace com.zenvolia.ygorules.Screens
         }
 
         /// <summary>
-        /// Tail truncation cuts long text to one line instead of wrapping it.
+        /// Tail truncation cuts a long title to one line; the detail text below wraps instead.
         /// </summary>
         private Label GetTitleLabel(string text)
         {
@@ -223,7 +228,7 @@ namespace com.zenvolia.ygorules.Screens
         private Label GetTextLabel(string text)
         {
             return new Label { Text = text, FontSize = 14, TextColor = Color.Black,
-                LineBreakMode = LineBreakMode.TailTruncation, HorizontalOptions = LayoutOptions.StartAndExpand };
+                LineBreakMode = LineBreakMode.WordWrap, HorizontalOptions = LayoutOptions.StartAndExpand };
         }
     }
 }
