@@ -73,11 +73,7 @@ namespace RulesTests
             BootWithDatabase();
             Prefer("download_images", false);
             // An image host that answers only once the user has left the image screen.
-            int port = TestServer.FreePort();
-            var host = new System.Net.HttpListener();
-            host.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            host.Start();
-            Environment.SetEnvironmentVariable("RULES_IMAGES_URL", "http://127.0.0.1:" + port + "/app/");
+            var host = TestServer.Listen("RULES_IMAGES_URL", "/app/");
             var left = new ManualResetEventSlim();
             var answered = System.Threading.Tasks.Task.Run(() =>
             {
@@ -107,11 +103,7 @@ namespace RulesTests
         {
             BootWithDatabase();
             Prefer("download_images", false);
-            using (var conn = new Mono.Data.Sqlite.SqliteConnection(AndroidShared.DatabaseConnectionString))
-            {
-                conn.Open();
-                new Mono.Data.Sqlite.SqliteCommand("ALTER TABLE Card RENAME TO OldCard", conn).ExecuteNonQuery();
-            }
+            Sql("ALTER TABLE Card RENAME TO OldCard");
             Do(() => Application.Context.StartActivity(new Intent(Application.Context, typeof(CardActivity)).PutExtra("id", 1L)));
             Until(() => Device.Dialogs.Count == 1);
             Assert.Equal("Error", Device.Dialogs[0].Title);

@@ -4,7 +4,6 @@ using System.Linq;
 using com.zenvolia.ygorules;
 using com.zenvolia.ygorules.Data;
 using com.zenvolia.ygorules.Droid.Architecture;
-using Mono.Data.Sqlite;
 using Xunit;
 
 namespace RulesTests
@@ -29,11 +28,7 @@ namespace RulesTests
         public void DatabaseWithoutDbInfoIsRebuiltFromTheAsset()
         {
             TestDevice.BootWithDatabase();
-            using (var conn = new SqliteConnection(AndroidShared.DatabaseConnectionString))
-            {
-                conn.Open();
-                new SqliteCommand("DROP TABLE db_info", conn).ExecuteNonQuery();
-            }
+            TestDevice.Sql("DROP TABLE db_info");
             var info = Shared.CreateDatabase.GetDatabaseInfo();
             Assert.Equal("2015-05-14", info.DatabaseRevisionDate);
         }
@@ -42,11 +37,7 @@ namespace RulesTests
         public void AnOlderDatabaseIsReplacedByTheAssetOnTheNextStart()
         {
             TestDevice.BootWithDatabase();
-            using (var conn = new SqliteConnection(AndroidShared.DatabaseConnectionString))
-            {
-                conn.Open();
-                new SqliteCommand("UPDATE Card SET SortName = 'Old Name' WHERE _id = 1; PRAGMA user_version = 13", conn).ExecuteNonQuery();
-            }
+            TestDevice.Sql("UPDATE Card SET SortName = 'Old Name' WHERE _id = 1; PRAGMA user_version = 13");
             Database.GetDatabase();
             Assert.Equal("Azure Lantern Drake", Shared.Database.GetCard(1).SortName);
         }

@@ -33,6 +33,16 @@ namespace RulesTests
             return data;
         }
 
+        /// <summary>Runs SQL straight on the app's card database, as a damaged or older file would hold it.</summary>
+        public static void Sql(string sql)
+        {
+            using (var conn = new Mono.Data.Sqlite.SqliteConnection(AndroidShared.DatabaseConnectionString))
+            {
+                conn.Open();
+                new Mono.Data.Sqlite.SqliteCommand(sql, conn).ExecuteNonQuery();
+            }
+        }
+
         /// <summary>Stores a preference before the app reads it.</summary>
         public static void Prefer(string name, bool value) => new UserPreferences().UpdateUserPreference(name, value);
 
@@ -96,6 +106,17 @@ namespace RulesTests
             int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             return port;
+        }
+
+        /// <summary>A listener of the test's own on a free port, with the setting pointed at its path.</summary>
+        public static System.Net.HttpListener Listen(string setting, string path)
+        {
+            int port = FreePort();
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            Environment.SetEnvironmentVariable(setting, "http://127.0.0.1:" + port + path);
+            return listener;
         }
 
         public static UpdateServer.Server Start(string dataFile = null)

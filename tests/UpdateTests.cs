@@ -52,11 +52,7 @@ namespace RulesTests
         {
             TestDevice.BootWithDatabase();
             // A service that records what the update request carries.
-            int port = TestServer.FreePort();
-            var service = new HttpListener();
-            service.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            service.Start();
-            Environment.SetEnvironmentVariable("RULES_UPDATES_URL", "http://127.0.0.1:" + port + "/UpdatesV2/Update.ashx");
+            var service = TestServer.Listen("RULES_UPDATES_URL", "/UpdatesV2/Update.ashx");
             var served = Task.Run(() =>
             {
                 while (true)
