@@ -27,9 +27,7 @@ namespace com.zenvolia.ygorules.Droid
 				// Kept inside the try so a failure in base setup is also reported.
 				base.OnCreate (bundle);		
 				SetContentView (Resource.Layout.AboutActivityView);
-				// Keep in step with the "App Version" row in GetErrorHtml, which repeats this
-				// value.
-				FindViewById<TextView> (Resource.Id.VersionLabel).Text = "2.1";
+				FindViewById<TextView> (Resource.Id.VersionLabel).Text = Shared.AppVersion;
 				FindViewById<TextView> (Resource.Id.AboutLabel).Text = "About " + Shared.AppTitle;
 				// Set last, so if an earlier step throws, CurrentActivity still holds the previous
 				// activity.

@@ -22,8 +22,7 @@ namespace com.zenvolia.ygorules.Screens
                 HorizontalOptions = LayoutOptions.Center
             };
 
-            // The version text is a literal here, so it must be edited by hand on each release.
-            var version = GetParagraphLabel("Version: 2.1");
+            var version = GetParagraphLabel("Version: " + Shared.AppVersion);
 
             var about = GetParagraphLabel("This application is meant to be a resource to players and judges who would like a mobile way to look up card information and rulings.");
 

@@ -284,8 +284,7 @@ namespace com.zenvolia.ygorules.Droid.Architecture
 				error.Append (DateTime.Now.ToString ("G"));
 				error.Append ("</td></tr>");
 				error.Append ("<tr><td class=\"FL\">App Version</td><td>");
-				// Keep in step with VersionLabel in AboutActivity.
-				error.Append ("2.1");
+				error.Append (Shared.AppVersion);
 				error.Append ("</td></tr>");
 				error.Append ("<tr><td class=\"FL\">Database Location</td><td>");
 				error.Append (Shared.DatabaseLocation);
