@@ -153,7 +153,7 @@ namespace com.zenvolia.ygorules.Droid
 
 				//	If the Intent has an ID, it takes precedence. In Tablet Mode the Intent has none, so the
 				//	id comes from the fragment's Arguments.
-				CardId = (Int64)Activity.Intent.GetLongExtra("id", Arguments.GetLong("id", 0));
+				CardId = Activity.Intent.GetLongExtra("id", Arguments.GetLong("id", 0));
 
 				// Zero means neither the Intent nor the Arguments carried an id.
 				if (CardId != 0)

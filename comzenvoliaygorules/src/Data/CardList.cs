@@ -201,7 +201,7 @@ namespace com.zenvolia.ygorules.Data {
                                 oldCard.CanBeUsed = update.CanBeUsed;
                             }
                             if (update.UpdatedColumns.Contains(CardColumn.Restricted)) {
-                                oldCard.Restricted = update.Restricted == null ? null : (long?)update.Restricted.GetValueOrDefault();
+                                oldCard.Restricted = update.Restricted;
                             }
                             if (update.UpdatedColumns.Contains(CardColumn.ImageUrl)) {
                                 oldCard.ImageUrl = update.ImageUrl;
@@ -234,7 +234,7 @@ namespace com.zenvolia.ygorules.Data {
                             newCard.CardRulings = update.CardRulings;
                             newCard.YcsRulings = update.YcsRulings;
                             newCard.CanBeUsed = update.CanBeUsed;
-                            newCard.Restricted = update.Restricted == null ? null : (long?)update.Restricted.GetValueOrDefault();
+                            newCard.Restricted = update.Restricted;
                             newCard.ImageUrl = update.ImageUrl;
                             newCard.PendulumText = update.PendulumText;
                             newCard.PendulumScales = update.PendulumScales;
@@ -412,7 +412,7 @@ namespace com.zenvolia.ygorules.Data {
                                         oldCard.CanBeUsed = update.CanBeUsed;
                                     }
                                     if (update.UpdatedColumns.Contains(CardColumn.Restricted)) {
-                                        oldCard.Restricted = update.Restricted == null ? null : (long?)update.Restricted.GetValueOrDefault();
+                                        oldCard.Restricted = update.Restricted;
                                     }
                                     if (update.UpdatedColumns.Contains(CardColumn.ImageUrl)) {
                                         oldCard.ImageUrl = update.ImageUrl;
@@ -448,7 +448,7 @@ namespace com.zenvolia.ygorules.Data {
                                     newCard.CardRulings = update.CardRulings;
                                     newCard.YcsRulings = update.YcsRulings;
                                     newCard.CanBeUsed = update.CanBeUsed;
-                                    newCard.Restricted = update.Restricted == null ? null : (long?)update.Restricted.GetValueOrDefault();
+                                    newCard.Restricted = update.Restricted;
                                     newCard.ImageUrl = update.ImageUrl;
                                     newCard.PendulumText = update.PendulumText;
                                     newCard.PendulumScales = update.PendulumScales;

@@ -366,7 +366,7 @@ namespace com.zenvolia.ygorules.Droid.Architecture
 			finally
 			{
 				// Runs even when Connect or Send throws, so the socket is always released.
-				if (client != null) { ((IDisposable)client).Dispose (); }
+				if (client != null) { client.Dispose (); }
 			}
 		}
 	}
