@@ -134,18 +134,16 @@ namespace com.zenvolia.ygorules.Data {
             // Credentials are URL-escaped so characters such as "&" or "=" cannot break the query
             // string.
             string response = await client.GetStringAsync(GetUrl(string.Format(@"t=e&yu={0}&yp={1}", Escape(username), Escape(password))));
-            string readString = response;
 
-            UpdateResponse checkResponse = JsonConvert.DeserializeObject<UpdateResponse>(readString);
+            UpdateResponse checkResponse = JsonConvert.DeserializeObject<UpdateResponse>(response);
             // Rulings are only fetched when the server reports a newer record than the local YCS
             // checkpoint, e.g. latest 42 against applied 40 fetches from 40 onward.
             if (checkResponse.IsGoodResponse() && (checkResponse.LatestUpdate > Shared.DatabaseInfo.LatestYcsUpdateRecordApplied)) {
                 FireUpdate("Getting YCS Rulings");
 
                 response = await client.GetStringAsync(GetUrl(string.Format(@"t=y&yu={0}&yp={1}&s={2}", Escape(username), Escape(password), Shared.DatabaseInfo.LatestYcsUpdateRecordApplied)));
-                readString = response;
 
-                UpdateResponse updateResponse = JsonConvert.DeserializeObject<UpdateResponse>(readString);
+                UpdateResponse updateResponse = JsonConvert.DeserializeObject<UpdateResponse>(response);
                 if (updateResponse.IsGoodResponse()) {
                     int cnt = updateResponse.Updates.Updates.Count;
                     int i = 0;
@@ -336,9 +334,8 @@ namespace com.zenvolia.ygorules.Data {
                 FireUpdate("Checking for Updates to the Database");
                 {
                     string response = await client.GetStringAsync(GetUrl("t=e"));
-                    string readString = response;
 
-                    UpdateResponse checkResponse = JsonConvert.DeserializeObject<UpdateResponse>(readString);
+                    UpdateResponse checkResponse = JsonConvert.DeserializeObject<UpdateResponse>(response);
                     if (checkResponse.IsGoodResponse() && (checkResponse.LatestUpdate > latestUpdate)) {
                         FireUpdate("Updates available. Downloading updates");
 
@@ -346,9 +343,8 @@ namespace com.zenvolia.ygorules.Data {
                         // username or password is sent as an empty value because Escape maps null
                         // to an empty string.
                         response = await client.GetStringAsync(GetUrl(string.Format(@"t=u&s={0}&yu={1}&yp={2}", latestUpdate, Escape(username), Escape(password))));
-                        readString = response;
 
-                        UpdateResponse updateResponse = JsonConvert.DeserializeObject<UpdateResponse>(readString);
+                        UpdateResponse updateResponse = JsonConvert.DeserializeObject<UpdateResponse>(response);
                         if (updateResponse.IsGoodResponse()) {
                             int cnt = updateResponse.Updates.Updates.Count;
                             int i = 0;

@@ -53,11 +53,10 @@ namespace com.zenvolia.ygorules.Data
 
             //See if updates are available.
             FireUpdate("Checking if updates are available.");
-            string response2 = await client.GetStringAsync(GetUrl("t=e"));
-            string jsonString2 = response2;
-            UpdateResponse responseJson2 = JsonConvert.DeserializeObject<UpdateResponse>(jsonString2);
-            if (!responseJson2.IsGoodResponse() ||
-                responseJson2.LatestUpdate <= latestUpdateRecordApplied)
+            string checkJson = await client.GetStringAsync(GetUrl("t=e"));
+            UpdateResponse checkResponse = JsonConvert.DeserializeObject<UpdateResponse>(checkJson);
+            if (!checkResponse.IsGoodResponse() ||
+                checkResponse.LatestUpdate <= latestUpdateRecordApplied)
             {
                 if (Shared.IsValidYcsUpdatesUser)
                 {
@@ -72,16 +71,15 @@ namespace com.zenvolia.ygorules.Data
 
             //Updates available. Download them.
             FireUpdate("Updates available. Downloading now.");
-            string response3 = await client.GetStringAsync(GetUrl(string.Format("t=u&s={0}&yu={1}&yp={2}", latestUpdateRecordApplied, CardList.Escape(username), CardList.Escape(password))));
-            string jsonString3 = response3;
-            UpdateResponse responseJson3 = JsonConvert.DeserializeObject<UpdateResponse>(jsonString3);
-            if (!responseJson3.IsGoodResponse())
+            string updatesJson = await client.GetStringAsync(GetUrl(string.Format("t=u&s={0}&yu={1}&yp={2}", latestUpdateRecordApplied, CardList.Escape(username), CardList.Escape(password))));
+            UpdateResponse updateResponse = JsonConvert.DeserializeObject<UpdateResponse>(updatesJson);
+            if (!updateResponse.IsGoodResponse())
             {
                 FireUpdate("Downloading updates failed.");
                 return;
             }
 
-            foreach (Update item in responseJson3.Updates.Updates)
+            foreach (Update item in updateResponse.Updates.Updates)
             {
                 //Apply update
                 ApplyUpdate(item);
@@ -186,11 +184,10 @@ namespace com.zenvolia.ygorules.Data
 
                 //See if YCS updates are available.
                 FireUpdate("Checking if updates are available.");
-                string response2 = await client.GetStringAsync(GetUrl("t=e&yu=" + CardList.Escape(Shared.UpdatesUsername) + "&yp=" + CardList.Escape(Shared.UpdatesPassword)));
-                string jsonString2 = response2;
-                UpdateResponse responseJson2 = JsonConvert.DeserializeObject<UpdateResponse>(jsonString2);
-                if (!responseJson2.IsGoodResponse() ||
-                    responseJson2.LatestUpdate <= latestYcsUpdateRecordApplied)
+                string checkJson = await client.GetStringAsync(GetUrl("t=e&yu=" + CardList.Escape(Shared.UpdatesUsername) + "&yp=" + CardList.Escape(Shared.UpdatesPassword)));
+                UpdateResponse checkResponse = JsonConvert.DeserializeObject<UpdateResponse>(checkJson);
+                if (!checkResponse.IsGoodResponse() ||
+                    checkResponse.LatestUpdate <= latestYcsUpdateRecordApplied)
                 {
                     FireUpdate("No YCS updates available at this time.");
                     return;
@@ -198,16 +195,15 @@ namespace com.zenvolia.ygorules.Data
 
                 //YCS Updates available. Download them.
                 FireUpdate("YCS Updates available. Downloading now.");
-                string response3 = await client.GetStringAsync(GetUrl(string.Format("t=y&s={0}&yu={1}&yp={2}", latestYcsUpdateRecordApplied, CardList.Escape(Shared.UpdatesUsername), CardList.Escape(Shared.UpdatesPassword))));
-                string jsonString3 = response3;
-                UpdateResponse responseJson3 = JsonConvert.DeserializeObject<UpdateResponse>(jsonString3);
-                if (!responseJson3.IsGoodResponse())
+                string updatesJson = await client.GetStringAsync(GetUrl(string.Format("t=y&s={0}&yu={1}&yp={2}", latestYcsUpdateRecordApplied, CardList.Escape(Shared.UpdatesUsername), CardList.Escape(Shared.UpdatesPassword))));
+                UpdateResponse updateResponse = JsonConvert.DeserializeObject<UpdateResponse>(updatesJson);
+                if (!updateResponse.IsGoodResponse())
                 {
                     FireUpdate("Downloading updates failed.");
                     return;
                 }
 
-                foreach (Update item in responseJson3.Updates.Updates)
+                foreach (Update item in updateResponse.Updates.Updates)
                 {
                     //Apply update
                     ApplyUpdate(item);

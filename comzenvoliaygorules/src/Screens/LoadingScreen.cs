@@ -109,8 +109,6 @@ namespace com.zenvolia.ygorules.Screens
 
                 // Setup for updates
 
-                // Setup delegate
-                CardList.GetDataCallback c = this.GetDataCallback;
                 CardList results = new CardList();
                 // Handlers are attached before Shared.Cards is set and loading begins, so the
                 // first progress messages are not lost.
@@ -118,7 +116,7 @@ namespace com.zenvolia.ygorules.Screens
                 results.ProgressUpdate += this.results_ProgressUpdate;
                 Shared.Cards = results;
 
-                await results.LoadAppData(c, Shared.UpdatesUsername, Shared.UpdatesPassword, Shared.IsValidYcsUpdatesUser);
+                await results.LoadAppData(this.GetDataCallback, Shared.UpdatesUsername, Shared.UpdatesPassword, Shared.IsValidYcsUpdatesUser);
             }
             catch(Exception ex)
             {

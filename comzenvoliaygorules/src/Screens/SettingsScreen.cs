@@ -138,10 +138,9 @@ namespace com.zenvolia.ygorules.Screens
                 Content.BackgroundColor = Color.Black;
                 Content.Opacity = 0.5;
                 
-                var cb = new CardList.GetDataCallback(GetDataComplete);
                 // Credentials are read from preferences at click time, so the latest typed values
                 // are used without leaving the page.
-                await Shared.Cards.LoadAppData(cb, Shared.UpdatesUsername, Shared.UpdatesPassword, Shared.IsValidYcsUpdatesUser);
+                await Shared.Cards.LoadAppData(GetDataComplete, Shared.UpdatesUsername, Shared.UpdatesPassword, Shared.IsValidYcsUpdatesUser);
 
 
                 Content.BackgroundColor = Color.White;
