@@ -205,11 +205,11 @@ namespace com.zenvolia.ygorules.Droid
 				// is reported by the general catch.
 				if (!String.IsNullOrWhiteSpace(mCard.ImageUrl))
 				{
-					Intent CardImageActivity = new Intent(Activity, typeof(CardImageActivity));
-					CardImageActivity.PutExtra("id", mCard.Id);
+					Intent cardImageIntent = new Intent(Activity, typeof(CardImageActivity));
+					cardImageIntent.PutExtra("id", mCard.Id);
 					// The image screen reloads the card by id from the database instead of
 					// receiving the card object.
-					StartActivityForResult(CardImageActivity, 1);
+					StartActivityForResult(cardImageIntent, 1);
 				}
 			}
 			catch (System.Net.WebException ex)

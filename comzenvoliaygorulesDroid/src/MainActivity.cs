@@ -84,13 +84,13 @@ namespace com.zenvolia.ygorules.Droid
 				{
 					case Resource.Id.settings:
 
-						Intent SettingsActivity = new Intent(this, typeof(com.zenvolia.ygorules.Droid.SettingsActivity));
-						StartActivity(SettingsActivity);
+						Intent settingsIntent = new Intent(this, typeof(SettingsActivity));
+						StartActivity(settingsIntent);
 						break;
 					case Resource.Id.about:
 
-						Intent AboutActivity = new Intent(this, typeof(com.zenvolia.ygorules.Droid.AboutActivity));
-						StartActivity(AboutActivity);
+						Intent aboutIntent = new Intent(this, typeof(AboutActivity));
+						StartActivity(aboutIntent);
 						break;
 				}
 
@@ -231,11 +231,11 @@ namespace com.zenvolia.ygorules.Droid
 				}
 				else
 				{
-					Intent CardActivity = new Intent(Activity, typeof(CardActivity));
-					CardActivity.PutExtra("id", e.Id);
+					Intent cardIntent = new Intent(Activity, typeof(CardActivity));
+					cardIntent.PutExtra("id", e.Id);
 					// On phones the id goes through the Intent, which is where CardFragment reads
 					// it.
-					StartActivityForResult(CardActivity, 1);
+					StartActivityForResult(cardIntent, 1);
 				}
 			}
 			catch (Exception ex)

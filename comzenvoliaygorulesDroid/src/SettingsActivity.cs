@@ -198,13 +198,13 @@ namespace com.zenvolia.ygorules.Droid
 			{
 				if (Shared.IsNetworkConnected)
 				{
-					var thread1 = new Thread (() =>
+					var updateThread = new Thread (() =>
 					{
 						// Shared credentials are read on the worker thread, so edits made while
 						// the update runs do not reach that update.
 						Data.Database.UpdateDatabase (Shared.UpdatesUsername, Shared.UpdatesPassword);
 					});
-					thread1.Start ();
+					updateThread.Start ();
 				}
 				else
 				{

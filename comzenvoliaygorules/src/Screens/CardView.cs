@@ -47,25 +47,25 @@ namespace com.zenvolia.ygorules.Screens
                 TextColor = Color.Black,
                 LineBreakMode = LineBreakMode.WordWrap
             };
-            Label type = new Label()
+            Label cardName = new Label()
             {
                 FontSize = 18,
                 LineBreakMode = LineBreakMode.WordWrap,
                 TextColor = Color.FromHex("#ff84BFFA")
             };
-            Label ct = new Label()
+            Label cardType = new Label()
             {
                 FontSize = 18,
                 LineBreakMode = LineBreakMode.WordWrap,
                 TextColor = Color.FromHex("#ff84BFFA")
             };
-            Label ps = new Label()
+            Label pendulumScale = new Label()
             {
                 FontSize = 18,
                 LineBreakMode = LineBreakMode.WordWrap,
                 TextColor = Color.FromHex("#CC8B00")
             };
-            Label pt = new Label()
+            Label pendulumText = new Label()
             {
                 FontSize = 18,
                 LineBreakMode = LineBreakMode.WordWrap,
@@ -104,23 +104,23 @@ namespace com.zenvolia.ygorules.Screens
                 return;
 
             name.Text = mSourceCard.SortName;
-            ct.Text = mSourceCard.CardName;
+            cardType.Text = mSourceCard.CardName;
             // Spells and traps show name and icon only; other cards show level, attribute and
             // ATK/DEF.
             if (mSourceCard.CardType.Equals("Spell", StringComparison.OrdinalIgnoreCase) || mSourceCard.CardType.Equals("Trap", StringComparison.OrdinalIgnoreCase))
             {
-                type.Text = mSourceCard.CardName;
-                ct.Text = mSourceCard.CardType + (string.IsNullOrWhiteSpace(mSourceCard.Icon) ? string.Empty : " (" + mSourceCard.Icon + ")");
+                cardName.Text = mSourceCard.CardName;
+                cardType.Text = mSourceCard.CardType + (string.IsNullOrWhiteSpace(mSourceCard.Icon) ? string.Empty : " (" + mSourceCard.Icon + ")");
             }
             else
             {
-                type.Text = mSourceCard.CardName + ", " + mSourceCard.Level + ", " + mSourceCard.Attribute;
-                ct.Text = mSourceCard.CardType + ", " + mSourceCard.Atk + "/" + mSourceCard.Def;
+                cardName.Text = mSourceCard.CardName + ", " + mSourceCard.Level + ", " + mSourceCard.Attribute;
+                cardType.Text = mSourceCard.CardType + ", " + mSourceCard.Atk + "/" + mSourceCard.Def;
             }
             if (!string.IsNullOrWhiteSpace(mSourceCard.PendulumScales))
             {
-                ps.Text = "Pendulum Scale " + mSourceCard.PendulumScales;
-                pt.Text = mSourceCard.PendulumText;
+                pendulumScale.Text = "Pendulum Scale " + mSourceCard.PendulumScales;
+                pendulumText.Text = mSourceCard.PendulumText;
             }
 
             carddesc.Text = mSourceCard.CleanedCardText;
@@ -230,13 +230,13 @@ namespace com.zenvolia.ygorules.Screens
             StackLayout container = new StackLayout();
             container.Orientation = StackOrientation.Vertical;
             container.Children.Add(name);
-            container.Children.Add(type);
-            container.Children.Add(ct);
+            container.Children.Add(cardName);
+            container.Children.Add(cardType);
             // Pendulum lines are added only when a scale was set above.
-            if (!string.IsNullOrWhiteSpace(ps.Text))
+            if (!string.IsNullOrWhiteSpace(pendulumScale.Text))
             {
-                container.Children.Add(ps);
-                container.Children.Add(pt);
+                container.Children.Add(pendulumScale);
+                container.Children.Add(pendulumText);
             }
             container.Children.Add(carddesc);
             container.Children.Add(cardnum);

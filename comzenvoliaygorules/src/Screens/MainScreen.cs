@@ -116,13 +116,13 @@ namespace com.zenvolia.ygorules.Screens
 		{
 			get
 			{
-				Page ParentPage = null;
+				Page parentPage = null;
 				VisualElement visualElement = this.ParentView;
-				while(visualElement != null && ParentPage == null && visualElement.ParentView != null )
+				while(visualElement != null && parentPage == null && visualElement.ParentView != null )
 				{
 					if (visualElement is Page)
 					{
-						ParentPage = (Page)visualElement;
+						parentPage = (Page)visualElement;
 					}
 					else
 					{
@@ -130,7 +130,7 @@ namespace com.zenvolia.ygorules.Screens
 					}
 				}
 				
-				return ParentPage;
+				return parentPage;
 			}
 		}
 		
@@ -139,7 +139,7 @@ namespace com.zenvolia.ygorules.Screens
 
 		public SearchControl()
 		{
-			Image iCommand = new Image
+			Image searchIcon = new Image
 			{
 				Source = Device.OnPlatform<ImageSource>
 				(
@@ -151,7 +151,7 @@ namespace com.zenvolia.ygorules.Screens
 				Aspect = Aspect.AspectFit
 			};
 
-			iCommand.GestureRecognizers.Add(new TapGestureRecognizer()
+			searchIcon.GestureRecognizers.Add(new TapGestureRecognizer()
 			{
 				Command = new Command(() =>
 				{
@@ -175,7 +175,7 @@ namespace com.zenvolia.ygorules.Screens
 			txtSearch.Completed += txtSearch_Completed;
 
 			// The clear icon; a tap clears the text.
-			Image iCommand2 = new Image
+			Image clearIcon = new Image
 			{
 				Source = Device.OnPlatform<ImageSource>
 				(
@@ -189,7 +189,7 @@ namespace com.zenvolia.ygorules.Screens
 
 			// Clearing sets the text to empty, which raises TextChanged, so with
 			// SearchOnTextChange on, clearing also fires a search with empty text.
-			iCommand2.GestureRecognizers.Add(new TapGestureRecognizer()
+			clearIcon.GestureRecognizers.Add(new TapGestureRecognizer()
 			{
 				Command = new Command(() =>
 				{
@@ -223,13 +223,13 @@ namespace com.zenvolia.ygorules.Screens
 			this.ColumnDefinitions.Add(new ColumnDefinition{Width = new GridLength(1, GridUnitType.Auto)});
 
 			// Add the left side image.
-			this.Children.Add(iCommand, 0, 0);
+			this.Children.Add(searchIcon, 0, 0);
 			
 			// Add the center text box.
 			this.Children.Add(txtSearch, 1, 0);
 			
 			// Add the right side image.
-			this.Children.Add(iCommand2, 2, 0);
+			this.Children.Add(clearIcon, 2, 0);
 		}
 		
 		void txtSearch_Completed(object sender, System.EventArgs e)
