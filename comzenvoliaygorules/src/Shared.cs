@@ -63,8 +63,9 @@ namespace com.zenvolia.ygorules
                 mDatabase = value;
                 mDbInfo = value.GetDatabaseInfo();
             }
+        }
 
-        }static DatabaseInfo mDbInfo;
+        static DatabaseInfo mDbInfo;
         /// <summary>
         /// Falls back to querying the database when the setter did not fill the cache, which throws
         /// if no database is set.
@@ -106,9 +107,7 @@ namespace com.zenvolia.ygorules
         public static bool PartialSearch
         {
             get { return UserPreferences.GetUserPreferenceBool("partial_search", false); }
-            set
-            {
-                UserPreferences.UpdateUserPreference("partial_search", value);}
+            set { UserPreferences.UpdateUserPreference("partial_search", value); }
         }
         public static string UpdatesPassword
         {
